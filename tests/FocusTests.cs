@@ -106,12 +106,11 @@ public class FocusTests : IDisposable
     [Fact]
     public void ValueSetBeforeTheControlHasAParentIsOnlyStored()
     {
-        addIn.Value = "ID1;KBabc;";
+        addIn.Value = "ID2;KBabc;";
         Show();
-        Control box = ValueBox();
-        Assert.Equal("ID1;KBabc;", addIn.Value);
-        Assert.True(box.Focused);
-        Assert.Equal("", box.Text);
-        Assert.Equal("", Field(1).Text);
+        Assert.Equal("ID2;KBabc;", addIn.Value);
+        Assert.False(Field(2).Focused);
+        foreach (Control control in page.Controls)
+            Assert.False(control is TextBox && control.Text.Length > 0);
     }
 }
