@@ -1,5 +1,6 @@
 using Microsoft.Dynamics.Framework.UI.Extensibility;
 using Microsoft.Dynamics.Framework.UI.Extensibility.WinForms;
+using Microsoft.Dynamics.Framework.UI.WinForms.Controls;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,7 +12,7 @@ namespace Ahead.Nav.Extensibility
     [ControlAddInExport("Ahead_EXFocus")]
     public class Focus : StringControlAddInBase
     {
-        private System.Windows.Forms.Panel myPanel;
+        private Panel myPanel;
         private Timer timer = new Timer();
 
         private ControlsFinder controlsFinder;
@@ -53,7 +54,7 @@ namespace Ahead.Nav.Extensibility
             if (startControl > 0)
             {
                 // An "ST" id is resolved at the next repaint instead of at once.
-                Control ctrl = controlsFinder.Search(startControl, typeof(Microsoft.Dynamics.Framework.UI.WinForms.Controls.EllipsisTextBox));
+                Control ctrl = controlsFinder.Search(startControl, typeof(EllipsisTextBox));
                 if (ctrl != null)
                 {
                     controlToFocus = ctrl;
@@ -117,7 +118,7 @@ namespace Ahead.Nav.Extensibility
                         int id = GetValueInt("ID");
                         if (id > 0)
                         {
-                            Control ctrl = controlsFinder.Search(id, typeof(Microsoft.Dynamics.Framework.UI.WinForms.Controls.EllipsisTextBox));
+                            Control ctrl = controlsFinder.Search(id, typeof(EllipsisTextBox));
                             if (ctrl != null)
                             {
                                 controlToFocus = ctrl;
@@ -133,7 +134,7 @@ namespace Ahead.Nav.Extensibility
 
                         string keys = GetValuePart("KB");
                         if (keys.Length > 0)
-                            System.Windows.Forms.SendKeys.Send(keys);
+                            SendKeys.Send(keys);
                     }
                 }
             }
@@ -143,7 +144,7 @@ namespace Ahead.Nav.Extensibility
     internal class ControlsFinder
     {
         private Control baseControl;
-        private Guid baseGuid = System.Guid.Empty;
+        private Guid baseGuid = Guid.Empty;
 
         private Hashtable cache = new Hashtable();
 
@@ -172,8 +173,8 @@ namespace Ahead.Nav.Extensibility
 
             // The id's low 16 bits replace bytes 6 and 7 of the panel parent's Guid. For example,
             // id 0x00012345 writes 0x45 and 0x23 there.
-            bb[6] = System.Convert.ToByte(id & 0xFF);
-            bb[7] = System.Convert.ToByte((id >> 8) & 0xFF);
+            bb[6] = Convert.ToByte(id & 0xFF);
+            bb[7] = Convert.ToByte((id >> 8) & 0xFF);
 
             // The high 16 bits are incremented before going into bytes 4 and 5 whenever they are
             // non-zero. So id 0x00012345 stores 2 there, and an id below 65536 stores 0.
@@ -181,8 +182,8 @@ namespace Ahead.Nav.Extensibility
             if (id > 0)
                 id++;
 
-            bb[4] = System.Convert.ToByte(id & 0xFF);
-            bb[5] = System.Convert.ToByte((id >> 8) & 0xFF);
+            bb[4] = Convert.ToByte(id & 0xFF);
+            bb[5] = Convert.ToByte((id >> 8) & 0xFF);
                       
             Guid baseGuid2 = new Guid(bb);
             return baseGuid2.Equals(g);
