@@ -185,8 +185,7 @@ namespace Ahead.Nav.Extensibility
             bb[4] = Convert.ToByte(id & 0xFF);
             bb[5] = Convert.ToByte((id >> 8) & 0xFF);
                       
-            Guid baseGuid2 = new Guid(bb);
-            return baseGuid2.Equals(g);
+            return new Guid(bb).Equals(g);
         }
 
 
@@ -198,14 +197,14 @@ namespace Ahead.Nav.Extensibility
                 return (Control)cache[id];
 
             List<Control> queue = new List<Control>();
-            List<Control> chked = new List<Control>();
+            List<Control> visited = new List<Control>();
             queue.Add(baseControl);
 
             while (queue.Count > 0)
             {
                 Control ctrl = queue[0];
                 queue.RemoveAt(0);
-                chked.Add(ctrl);
+                visited.Add(ctrl);
 
                 if (ctrl.GetType() == t && GuidMatch(id, ctrl.Name))
                 {
@@ -216,10 +215,10 @@ namespace Ahead.Nav.Extensibility
                 }
 
                 for (int i = 0; i < ctrl.Controls.Count; i++)
-                    if (chked.IndexOf(ctrl.Controls[i]) == -1)
+                    if (visited.IndexOf(ctrl.Controls[i]) == -1)
                         queue.Add(ctrl.Controls[i]);
 
-                // The search also climbs to each parent, and the chked list keeps every control
+                // The search also climbs to each parent, and the visited list keeps every control
                 // from being visited twice.
                 if (ctrl.Parent != null)
                 {
